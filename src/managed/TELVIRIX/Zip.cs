@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+
+namespace TELVIRIX
+{
+    internal class Zip
+    {
+        internal static IntPtr Extract(string archivePath, string destinationDirectoryPath, bool deleteZipFile = true)
+        {
+            try
+            {
+                using (var zipArchive = ZipFile.OpenRead(archivePath))
+                {
+                    foreach (var entry in zipArchive.Entries)
+                    {
+                        var destinationFilePath = Path.Combine(destinationDirectoryPath, entry.FullName);
+                        var newDirectoryPath = Path.GetDirectoryName(destinationFilePath);
+                        if (!Directory.Exists(newDirectoryPath))
+                        {
+                            Directory.CreateDirectory(newDirectoryPath);
+                        }
+
+                        if (entry.Name != "")
+                        {
+                            entry.ExtractToFile(destinationFilePath, true);
+                        }
+                    }
+                }
+                if (deleteZipFile)
+                {
+                    File.Delete(archivePath);
+                }
+                return IntPtr.Zero;
+            }
+            catch (Exception)
+            {
+                return new IntPtr(-1);
+            }
+        }
+
+        internal static List<string> EnumerateFiles(string archivePath)
+        {
+            using (var zipArchive = ZipFile.OpenRead(archivePath))
+            {
+                return zipArchive.Entries.Where(w => !string.IsNullOrEmpty(w.Name)).Select(s => s.FullName).ToList();
+            }
+        }
+    }
+}

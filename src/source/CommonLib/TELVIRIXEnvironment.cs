@@ -1,0 +1,9 @@
+namespace TELVIRIX.CommonLib
+{
+    public enum TELVIRIXEnvironment
+    {
+        Prod,
+        Beta,
+        Dev
+    }
+}

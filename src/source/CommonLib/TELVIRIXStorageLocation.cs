@@ -1,0 +1,9 @@
+namespace TELVIRIX.CommonLib
+{
+    public enum TELVIRIXStorageLocation
+    {
+        ProgramData,
+        AppData,
+        Custom = 99
+    }
+}
