@@ -26,6 +26,8 @@ namespace TELVIRIX
                         return new Uri("https://updates.example/api/");
                     case TELVIRIXEnvironment.Beta:
                         return new Uri("https://staging-updates.example/api/");
+                    case TELVIRIXEnvironment.Dev:
+                        return new Uri("http://localhost:5000/api/");
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
@@ -111,7 +113,7 @@ namespace TELVIRIX
                 return retVal;
             }
 
-            return (IntPtr)ReturnCode.TELVIRIX_CORE_UP_TO_DATE;
+            return (IntPtr)ReturnCode.CORE_FILES_UP_TO_DATE;
         }
 
         private IntPtr DownloadCorePackage(int? currentVersion)
@@ -173,7 +175,7 @@ namespace TELVIRIX
             }
             catch (WebException)
             {
-                return (IntPtr)ReturnCode.TELVIRIX_CORE_UPDATE_FAILED_401;
+                return (IntPtr)ReturnCode.CORE_DOWNLOAD_CONNECTION_ERROR;
             }
             catch (Exception)
             {
@@ -196,10 +198,10 @@ namespace TELVIRIX
                     return IntPtr.Zero;
 
                 case HttpStatusCode.NoContent:
-                    return (IntPtr)ReturnCode.TELVIRIX_NO_NEW_UPDATE;
+                    return (IntPtr)ReturnCode.API_NO_CONTENT;
 
                 default:
-                    return (IntPtr)ReturnCode.TELVIRIX_CORE_DOWNLOAD_FAILED;
+                    return (IntPtr)ReturnCode.API_UNEXPECTED_ERROR;
             }
         }
 

@@ -42,7 +42,7 @@ namespace TELVIRIX
                 Process[] processes = System.Diagnostics.Process.GetProcessesByName("IntelGraphicsTELVIRIX");
                 if (processes.Length == 0)
                 {
-                    return (IntPtr)ReturnCode.AGSHOST_NOT_RUNNING;
+                    return (IntPtr)ReturnCode.TELVIRIX_HOST_IS_NOT_RUNNING;
                 }
 
                 using (NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "TELVIRIXPipe", PipeDirection.InOut))
@@ -71,7 +71,7 @@ namespace TELVIRIX
             catch (TimeoutException)
             {
                 Logger.Error("Unable to connect to TELVIRIXHost");
-                return (IntPtr)ReturnCode.AGSHOST_CONNECTION_ERROR;
+                return (IntPtr)ReturnCode.CONNECTION_TO_HOST_TIMEOUT;
             }
             catch (Exception e)
             {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using TELVIRIX.CommonLib;
+using TELVIRIX.CommonLib.Extensions;
 
 namespace TELVIRIX
 {
@@ -32,7 +33,7 @@ namespace TELVIRIX
             var cacheFilePath = NewCacheFile();
             if (cacheFilePath == null)
             {
-                return (IntPtr)ReturnCode.CANT_CREATE_CACHE;
+                return (IntPtr)ReturnCode.CREATE_CACHE_FILE_ERROR;
             }
             var result = StartProcess(method, cacheFilePath, args);
             if (result.IsError())
@@ -47,7 +48,7 @@ namespace TELVIRIX
             catch (Exception e)
             {
                 Logger.Error($"Error when parsing cache: {e.Message}");
-                return (IntPtr)ReturnCode.PARSING_CACHE_ERROR;
+                return (IntPtr)ReturnCode.CACHE_PARSE_ERROR;
             }
 
             try
@@ -67,7 +68,7 @@ namespace TELVIRIX
             var cacheFilePath = NewCacheFile();
             if (cacheFilePath == null)
             {
-                return (IntPtr)ReturnCode.CANT_CREATE_CACHE;
+                return (IntPtr)ReturnCode.CREATE_CACHE_FILE_ERROR;
             }
             var result = StartProcess(method, cacheFilePath, args);
             if (result.IsError())
@@ -82,7 +83,7 @@ namespace TELVIRIX
             catch (Exception e)
             {
                 Logger.Error($"Error when parsing cache: {e.Message}");
-                return (IntPtr)ReturnCode.PARSING_CACHE_ERROR_RAW;
+                return (IntPtr)ReturnCode.CACHE_READ_ERROR;
             }
 
             try
@@ -99,7 +100,7 @@ namespace TELVIRIX
         {
             if (string.IsNullOrWhiteSpace(_runnerPath))
             {
-                return (IntPtr)ReturnCode.RUNNER_NOT_FOUND_PATH_NOT_SET;
+                return (IntPtr)ReturnCode.INCORRECT_RUNNER_PATH;
                 
             }
             if (!File.Exists(_runnerPath))

@@ -26,6 +26,7 @@ namespace TELVIRIX
         {
             TargetEnvironment = targetEnvironment;
             StorageDirPath = DefaultDirPath;
+            Logger.SetLogFile(Path.Combine(StorageDirPath, "TELVIRIX.log"));
             HostConnectionClient = new HostConnectionClient(targetEnvironment);
         }
         #region IGS Impelementation
@@ -46,7 +47,7 @@ namespace TELVIRIX
 
         public IntPtr RunExternalExecutable(string executablePath, string arguments)
         {
-            return HostConnectionClient.Start(nameof(RunExternalExecutable), arguments);
+            return HostConnectionClient.Start(nameof(RunExternalExecutable), executablePath, arguments);
         }
 
         public IntPtr RunExternalExecutable(string executablePath)

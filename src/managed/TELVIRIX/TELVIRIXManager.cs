@@ -106,6 +106,7 @@ namespace TELVIRIX
             CreateDirIfNotExists(StorageDirPath);
             CreateDirIfNotExists(LibsDirPath);
             CreateDirIfNotExists(CacheDirPath);
+            Logger.SetLogFile(Path.Combine(StorageDirPath, "TELVIRIX.log"));
 
             ClearDir(CacheDirPath);
             CoreUpdater updater = new CoreUpdater(LibsDirPath, RunnerPath, CacheDirPath, TargetEnvironment, StorageLocation);
