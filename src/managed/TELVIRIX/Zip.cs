@@ -12,11 +12,16 @@ namespace TELVIRIX
         {
             try
             {
+                var destinationRootPath = Path.GetFullPath(destinationDirectoryPath + Path.DirectorySeparatorChar);
                 using (var zipArchive = ZipFile.OpenRead(archivePath))
                 {
                     foreach (var entry in zipArchive.Entries)
                     {
-                        var destinationFilePath = Path.Combine(destinationDirectoryPath, entry.FullName);
+                        var destinationFilePath = Path.GetFullPath(Path.Combine(destinationDirectoryPath, entry.FullName));
+                        if (!destinationFilePath.StartsWith(destinationRootPath, StringComparison.Ordinal))
+                        {
+                            throw new IOException("Entry outside the destination directory: " + entry.FullName);
+                        }
                         var newDirectoryPath = Path.GetDirectoryName(destinationFilePath);
                         if (!Directory.Exists(newDirectoryPath))
                         {
