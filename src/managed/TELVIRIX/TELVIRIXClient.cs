@@ -29,7 +29,7 @@ namespace TELVIRIX
             Logger.SetLogFile(Path.Combine(StorageDirPath, "TELVIRIX.log"));
             HostConnectionClient = new HostConnectionClient(targetEnvironment);
         }
-        #region IGS Impelementation
+        #region IAGS Implementation
         public IntPtr InitializeOfflinePackage(string offlinePackageZipPath)
         {
             return HostConnectionClient.Start(nameof(InitializeOfflinePackage), offlinePackageZipPath);
