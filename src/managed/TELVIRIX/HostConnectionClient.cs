@@ -39,7 +39,7 @@ namespace TELVIRIX
             resultModel = null;
             try
             {
-                Process[] processes = System.Diagnostics.Process.GetProcessesByName("IntelGraphicsTELVIRIX");
+                Process[] processes = Process.GetProcessesByName("IntelGraphicsTELVIRIX");
                 if (processes.Length == 0)
                 {
                     return (IntPtr)ReturnCode.TELVIRIX_HOST_IS_NOT_RUNNING;

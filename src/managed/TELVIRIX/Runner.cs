@@ -133,7 +133,7 @@ namespace TELVIRIX
             Process p = Process.Start(info);
             if (p == null)
             {
-                return new IntPtr((int)ReturnCode.UNKNOWN_ERROR);
+                return (IntPtr)ReturnCode.UNKNOWN_ERROR;
             }
             p.WaitForExit();
             return new IntPtr(p.ExitCode);
