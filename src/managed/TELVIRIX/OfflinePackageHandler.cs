@@ -10,7 +10,7 @@ namespace TELVIRIX
     {
         internal static IntPtr Extract(string offlinePackageZipPath, string storageDirPath)
         {
-            if (!Zip.EnumerateFiles(offlinePackageZipPath).Select(file => new FileInfo(Path.Combine(storageDirPath, file))).Any(@fileInfo => !@fileInfo.Exists))
+            if (!Zip.EnumerateFiles(offlinePackageZipPath).Select(file => new FileInfo(Path.Combine(storageDirPath, file))).Any(fileInfo => !fileInfo.Exists))
             {
                 //Already extracted
                 return IntPtr.Zero;

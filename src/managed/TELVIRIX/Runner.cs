@@ -127,7 +127,7 @@ namespace TELVIRIX
 
             if (args.Any())
             {
-                info.Arguments += string.Join(" ", args.Select(s => "a:" + QuoteArgument(s)));
+                info.Arguments += string.Join(" ", args.Select(arg => "a:" + QuoteArgument(arg)));
             }
 
             Process p = Process.Start(info);

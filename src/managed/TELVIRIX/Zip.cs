@@ -50,7 +50,7 @@ namespace TELVIRIX
         {
             using (var zipArchive = ZipFile.OpenRead(archivePath))
             {
-                return zipArchive.Entries.Where(w => !string.IsNullOrEmpty(w.Name)).Select(s => s.FullName).ToList();
+                return zipArchive.Entries.Where(entry => !string.IsNullOrEmpty(entry.Name)).Select(entry => entry.FullName).ToList();
             }
         }
     }
